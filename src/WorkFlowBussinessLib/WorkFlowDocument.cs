@@ -2,9 +2,7 @@
 using System;
 using COSystemLib.Ado;
 using WorkFlowLib;
-using WorkFlowDAO;
 using System.Data;
-using WorkFlowEntity;
 #endregion
 namespace WorkFlowLib
 {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Data;
 using System.Web;
 using COSystemLib;
-using COSystemLib.Controls;
 using COSystemLib.Base;
 namespace WorkFlowLib
 {
