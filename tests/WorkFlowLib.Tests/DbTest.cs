@@ -30,6 +30,26 @@ namespace WorkFlowLib.Tests
             Exec("INSERT INTO System_Users (UserID, UserName, Account, DepartmentID) VALUES (3, '王五', 'wang', 20)");
         }
 
+        // flow 1 "报修": steps 1 受理 (begin, user 1), 2 派工 (user 2), 3 完工 (end, user 3); actions 1→2 and 2→3
+        protected static void SeedFlow()
+        {
+            Exec(@"INSERT INTO System_Style (StyleID, StyleName, ContentID, StyleCatalog) VALUES (5, '维修单', 12, 'W')
+INSERT INTO WF_CatalogUrl (StyleCatalog, TableName, DBTableName, Url) VALUES ('W', '维修', 'SR_Services', 'w.aspx')
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2, '11', '11', '维修类')
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2033, '1', 'Begin', '开始')
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2033, '2', 'Deal', '处理')
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2034, '3', '3', '转办')
+INSERT INTO WF_Flow (FlowID, FlowName, FlowType, FlowCatalog, StyleID, CodeRegular) VALUES (1, '报修', '1', '11', 5, 'HR$YC')
+INSERT INTO WF_FlowStep (FlowID, StepID, StepName, StepFlag, StepOrderID, InterfaceID) VALUES (1, 1, '受理', '1', 1, 'P1')
+INSERT INTO WF_FlowStep (FlowID, StepID, StepName, StepFlag, StepOrderID, WakeStatus) VALUES (1, 2, '派工', '2', 2, '1')
+INSERT INTO WF_FlowStep (FlowID, StepID, StepName, StepFlag, StepOrderID, IsEnd) VALUES (1, 3, '完工', '2', 3, '1')
+INSERT INTO WF_StepAction (FlowID, StepID, ActionID, ActionName, ActionFlag, JumpStep) VALUES (1, 1, 1, '派单', '3', 2)
+INSERT INTO WF_StepAction (FlowID, StepID, ActionID, ActionName, ActionFlag, JumpStep) VALUES (1, 2, 1, '完成', '3', 3)
+INSERT INTO WF_StepUser (FlowID, StepID, UserID, UserType) VALUES (1, 1, 1, 0)
+INSERT INTO WF_StepUser (FlowID, StepID, UserID, UserType) VALUES (1, 2, 2, 0)
+INSERT INTO WF_StepUser (FlowID, StepID, UserID, UserType) VALUES (1, 3, 3, 0)");
+        }
+
         protected static void SignIn(long userId)
         {
             HttpContext.Current.Session["UserID"] = userId;

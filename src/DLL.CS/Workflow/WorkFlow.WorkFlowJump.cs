@@ -51,6 +51,8 @@ namespace WorkFlowLib
         {
             if (toStepId != null)
             {
+                this.Parameters.addParameter("@toStepId", toStepId);
+                this.Parameters.addConditions("AND", "ID=" + Convert.ToString(Id));
                 return this.submit(OperatorType.Edit);
             }
             return new COSystemLib.Base.ReturnCode().Code;
@@ -60,6 +62,9 @@ namespace WorkFlowLib
         {
             if (toStepId != null)
             {
+                this.Parameters.addParameter("@toStepId", toStepId);
+                if (conditionCode != null) this.Parameters.addParameter("@conditionCode", conditionCode);
+                this.Parameters.addConditions("AND", condition);
                 return this.submit(OperatorType.Edit);
             }
             return new COSystemLib.Base.ReturnCode().Code;
