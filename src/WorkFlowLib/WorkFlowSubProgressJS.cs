@@ -128,6 +128,7 @@ namespace WorkFlowLib
                             string messageId,
                             long id)
         {
+            if (operatorStatus != null) this.Parameters.addParameter("@operatorStatus", operatorStatus);
             if (startDate != null) this.Parameters.addParameter("@startDate", startDate);
             if (dealDate != null) this.Parameters.addParameter("@dealDate", dealDate);
             if (advice != null) this.Parameters.addParameter("@advice", advice);

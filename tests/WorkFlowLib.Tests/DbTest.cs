@@ -36,6 +36,7 @@ namespace WorkFlowLib.Tests
             Exec(@"INSERT INTO System_Style (StyleID, StyleName, ContentID, StyleCatalog) VALUES (5, '维修单', 12, 'W')
 INSERT INTO WF_CatalogUrl (StyleCatalog, TableName, DBTableName, Url) VALUES ('W', '维修', 'SR_Services', 'w.aspx')
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2, '11', '11', '维修类')
+INSERT INTO System_ParamType (ParamTypeID, ParamTypeFlag) VALUES (2033, 'StepFlag')
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2033, '1', 'Begin', '开始')
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2033, '2', 'Deal', '处理')
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2034, '3', '3', '转办')
