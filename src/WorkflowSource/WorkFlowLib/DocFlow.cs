@@ -48,10 +48,10 @@ namespace WorkFlowLib
             {
                 documentId = COSystemLib.Base.PublicFuction.CNullToInt64(t.Rows[0]["Id"]);
 
-                delete(progressId, userId);
+                returnValues = delete(progressId, userId);
 
                 WorkFlowDocument business = new WorkFlowDocument();
-                returnValues = business.delete(documentId);
+                if (returnValues == 100) returnValues = business.delete(documentId);
             }
             else
                 returnValues = ret.Code;
