@@ -89,8 +89,17 @@ namespace COSystemLib
             else if (s is ExecStmt)
             {
                 List<Token> e = ((ExecStmt)s).Expr;
-                if (e.Count == 0 || !e[0].Is("(")) throw new NotSupportedException("EXEC of a procedure inside a batch");
-                new TSqlEngine(conn, NewScope(), Results).RunBatch(System.Convert.ToString(Eval(e), CultureInfo.InvariantCulture));
+                if (e.Count > 0 && e[0].Is("("))
+                {
+                    new TSqlEngine(conn, NewScope(), Results).RunBatch(System.Convert.ToString(Eval(e), CultureInfo.InvariantCulture));
+                    return;
+                }
+                // EXEC name @param = value, ...
+                Dictionary<string, Variable> given = NewScope();
+                foreach (List<Token> arg in Split(e, 1, e.Count))
+                    if (arg.Count > 2 && arg[0].Kind == TokKind.Var && arg[1].Is("="))
+                        given[arg[0].Text] = new Variable { Value = Eval(arg.GetRange(2, arg.Count - 2)) };
+                new TSqlEngine(conn, NewScope(), Results).RunProc(e[0].Text.Trim('"'), given);
             }
         }
 

@@ -103,7 +103,7 @@ namespace WorkFlowLib.Tests
             Assert.Equal(100, new WorkFlow().press("1", "1", "请尽快"));
             Assert.Equal(100, new WorkFlow().press("1", "1", "再催"));
             Assert.Equal("8|2|1,1,", Sub("OperatorStatus") + "|" + Sub("WakeCount") + "|" + Sub("WakeUserID"));
-            Assert.Equal("2|1|请尽快|1", Scalar("SELECT ToUserID || '|' || SendUserID || '|' || Content || '|' || WorkID FROM System_TimeMessage"));
+            Assert.Equal("2|1|1", Scalar("SELECT ToUserID || '|' || SendUserID || '|' || WorkID FROM System_TimeMessage WHERE Content = '请尽快'"));
             Assert.Equal(Sub("MessageID"), Scalar("SELECT MAX(MessageID) FROM System_Message WHERE Content = '再催' AND ToUserId = 2"));
         }
     }
