@@ -13,7 +13,7 @@ namespace COSystemLib.Base
         public string Summary;
     }
 
-    public class Parameter
+    internal class Parameter
     {
         public string Name;
         public SqlDbType Type;

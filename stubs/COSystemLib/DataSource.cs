@@ -114,7 +114,6 @@ namespace COSystemLib
             {
                 rc.Code = -100;
                 rc.Summary = ex.Message;
-                if (Environment.GetEnvironmentVariable("TSQL_DEBUG") != null) Console.Error.WriteLine(ex);
             }
             if (dt != null)
             {

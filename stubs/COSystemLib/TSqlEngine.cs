@@ -229,7 +229,6 @@ namespace COSystemLib
         {
             TSqlTranslator tr = new TSqlTranslator(Lookup);
             string sql = tr.Translate(toks);
-            if (Environment.GetEnvironmentVariable("TSQL_DEBUG") != null) Console.Error.WriteLine("SQL: " + sql);
             return Sql(sql, tr.Bindings);
         }
 
