@@ -115,9 +115,7 @@ namespace COSystemLib
                 int length = Int(args[1]);
                 if (type.StartsWith("date"))
                     return DateText(Date(value));
-                Variable v = new Variable { Type = type, Length = length };
-                if (value is DateTime) value = DateText((DateTime)value);
-                return TSqlEngine.Convert(v, value);
+                return TSqlEngine.Convert(new Variable { Type = type, Length = length }, value);
             }
         }
 

@@ -167,7 +167,7 @@ namespace COSystemLib
             }
             if (ty == Ty.Str || type.StartsWith("date"))
             {
-                string s = value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.fff") : System.Convert.ToString(value, CultureInfo.InvariantCulture);
+                string s = value is DateTime ? SqlFunctions.DateText((DateTime)value) : System.Convert.ToString(value, CultureInfo.InvariantCulture);
                 return v.Length > 0 && s.Length > v.Length ? s.Substring(0, v.Length) : s;
             }
             return value;
