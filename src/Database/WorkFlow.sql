@@ -8,7 +8,7 @@ CREATE TABLE WF_Flow (ID bigint IDENTITY(1,1) PRIMARY KEY, FlowID bigint, FlowNa
 GO
 CREATE TABLE WF_FlowStep (ID bigint IDENTITY(1,1) PRIMARY KEY, FlowID bigint, StepID bigint, StepName nvarchar(100),
     StepFlag varchar(10), WakeStatus varchar(10), ExpireDays int, Summary nvarchar(500), IsFeedBack varchar(10),
-    InterfaceID varchar(50), FixStepUserWay varchar(10), OrderID int, StepOrderID int, IsEnd char(1),
+    InterfaceID varchar(50), FixStepUserWay varchar(10), OrderID int, IsEnd char(1),
     StepType varchar(20), ButtonName nvarchar(50))
 GO
 CREATE TABLE WF_StepAction (ID bigint IDENTITY(1,1) PRIMARY KEY, FlowID bigint, StepID bigint, ActionID bigint,
@@ -49,7 +49,7 @@ CREATE TABLE WF_MainProgress (ID bigint IDENTITY(1,1) PRIMARY KEY, ProgressID bi
     EndDate datetime)
 GO
 CREATE TABLE WF_SubProgress (ID bigint IDENTITY(1,1) PRIMARY KEY, ProgressID bigint, SubProgressID bigint, FlowID bigint,
-    StepID bigint, UserID bigint, OperatorStatus varchar(4), StartDate datetime, DealDate datetime, Advice nvarchar(500),
+    StepID bigint, UserID bigint DEFAULT 0, OperatorStatus varchar(4), StartDate datetime, DealDate datetime, Advice nvarchar(500),
     MessageID bigint, WakeUserID varchar(500), WakeCount int DEFAULT 0, AgentID bigint)
 GO
 CREATE TABLE WF_ProgressUser (ID bigint IDENTITY(1,1) PRIMARY KEY, ProgressID bigint, FlowID bigint, StepID bigint,

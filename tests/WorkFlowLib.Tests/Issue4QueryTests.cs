@@ -14,7 +14,7 @@ namespace WorkFlowLib.Tests
 INSERT INTO WF_CatalogUrl (StyleCatalog, TableName, DBTableName, Url) VALUES ('K', '咨询', 'SR_Services', 'k.aspx')
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, ParamValueName) VALUES (2, '5', '5', '咨询类')
 INSERT INTO WF_Flow (FlowID, FlowName, FlowCatalog, StyleID) VALUES (2, '咨询', '5', 6)
-INSERT INTO WF_FlowStep (FlowID, StepID, StepName, StepFlag, StepOrderID) VALUES (2, 1, '登记', '1', 1)
+INSERT INTO WF_FlowStep (FlowID, StepID, StepName, StepFlag, OrderID) VALUES (2, 1, '登记', '1', 1)
 INSERT INTO WF_StepUser (FlowID, StepID, UserID, UserType) VALUES (2, 1, 1, 0)");
             var flow = new WorkFlow();
             flow.quickStart("1", "50", "1", "漏水");

@@ -31,12 +31,15 @@ namespace WorkFlowLib.Tests
         }
 
         [Fact]
-        public void MainProgressAddStartsAtTheFirstStepByOrder()
+        public void MainProgressAddStartsAtTheStepWithTheLowestOrder()
         {
-            Exec("UPDATE WF_FlowStep SET StepOrderID = 0 WHERE StepID = 2");
+            var steps = new WorkFlowStep();
+            Assert.Equal(100, steps.add("2", "派工", "2", null, null, null, null, null, null, "2"));
+            Assert.Equal(100, steps.add("2", "受理", "1", null, null, null, null, null, null, "1"));
+            Assert.Equal(100, steps.add("2", "完工", "2", null, null, null, null, null, null, "3"));
             var main = new WorkFlowMainProgress();
-            Assert.Equal(100, main.add("1", "60", "报修", "1"));
-            Assert.Equal(100, main.add("1", "61", "投诉", "2"));
+            Assert.Equal(100, main.add("2", "60", "报修", "1"));
+            Assert.Equal(100, main.add("2", "61", "投诉", "2"));
             Assert.Equal("1,2|2|1,2|2", Scalar("SELECT group_concat(ProgressID) || '|' || max(CurrentStep) || '|' || group_concat(Writer) || '|' || count(*) FROM WF_MainProgress"));
         }
     }
@@ -70,6 +73,9 @@ namespace WorkFlowLib.Tests
             Assert.Equal("5|已派工|2", Scalar("SELECT OperatorStatus || '|' || Advice || '|' || UserID FROM WF_SubProgress WHERE SubProgressID = 2"));
             Assert.Equal("3|0", Sub("StepID") + "|" + Sub("OperatorStatus"));
             Assert.Equal("2|3", Scalar("SELECT ProgressStatus || '|' || CurrentStep FROM WF_MainProgress"));
+            Assert.Equal(100, flow.WF_ProgressUserInsert(1, 1, 3));
+            Assert.Equal("漏水", flow.FindProgressDetail(null, "3", "300002", "").Rows[0]["Title"]);
+            Assert.Single(flow.findProgress(null, "3", "300002", "").Rows);
             Assert.Equal(100, flow.forward("1", "3", "完工"));
             Assert.Equal("9|3", Scalar("SELECT ProgressStatus || '|' || COUNT(*) FROM WF_MainProgress, WF_SubProgress"));
         }
@@ -155,6 +161,9 @@ namespace WorkFlowLib.Tests
             Assert.Equal("1:1:1,2:2:2,3:2:2", Scalar("SELECT group_concat(UserID || ':' || StepID || ':' || SubProgressID) FROM WF_ProgressUser"));
             Assert.Equal("1:1,2:5,3:1", Scalar("SELECT group_concat(UserID || ':' || WaitProcessCount) FROM SR_UserWorkload_Summary"));
             Assert.Equal("2,3", Scalar("SELECT group_concat(ToUserID) FROM System_Message"));
+            Exec("INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue) VALUES (60203006, '2', '0')");
+            Assert.Equal(100, flow.WF_ProgressUserInsert(1, 1, 3));
+            Assert.Equal("3|接单", Scalar("SELECT group_concat(UserID) || '|' || group_concat(Content) FROM SR_OperatorLog"));
         }
 
         [Fact]

@@ -141,7 +141,7 @@ namespace WorkFlowLib
         public string getStartStep(String flowId)
         {
             String sql = "SELECT ISNULL(stepId,0) AS stepId FROM WF_flowStep  WITH(NOLOCK)  WHERE flowId = " + SqlText.Number(flowId)
-                        + " AND stepOrderId IN (SELECT MIN(stepOrderId) FROM WF_flowStep   WITH(NOLOCK) WHERE flowId = " + SqlText.Number(flowId)
+                        + " AND OrderID IN (SELECT MIN(OrderID) FROM WF_flowStep   WITH(NOLOCK) WHERE flowId = " + SqlText.Number(flowId)
                         + " )";
 
             DataTable dt = new DataTable();

@@ -22,7 +22,7 @@ namespace WorkFlowLib
         {
             String sql = "SELECT WakeStatus FROM WF_FlowStep  WITH(NOLOCK) \n  WHERE \tflowid = " + SqlText.Number(flowId)
                 + "  and stepid = " + SqlText.Number(stepid)
-                + "\n  ORDER BY stepOrderId";
+                + "\n  ORDER BY OrderID";
             DataTable dt = new DataTable();
             COSystemLib.DataSource.Query(sql, null, dt);
             if ((dt != null) && (dt.Rows.Count > 0))

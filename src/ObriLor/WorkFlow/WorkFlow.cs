@@ -559,6 +559,7 @@ sb.ToString() + " \n " +
                 {
                     usersid += PublicFuction.CNullToStr(dr["userid"]) + ",";
                 }
+                usersid = usersid.Substring(0, usersid.Length - 1);
             }
 
             return this.WF_ProgressUserInsert(progressid , flowid , stepid , usersid);
