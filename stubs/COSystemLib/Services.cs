@@ -2,6 +2,7 @@
 using System;
 using System.Diagnostics;
 using System.Net;
+using System.Web;
 
 namespace COSystemLib.Log
 {
@@ -29,12 +30,23 @@ namespace COSystemLib.Service
             return Settings.AppSetting("MaintainOrderUrl") + serviceId;
         }
 
+        // System.Net reads its configuration through System.Web's once a request exists, and that fails outside a web site,
+        // so, as Settings reads the .config outside the request, the post is made with the request set aside
         public static string DoHttpPost(string data, string url)
         {
-            using (WebClient client = new WebClient())
+            HttpContext request = HttpContext.Current;
+            HttpContext.Current = null;
+            try
             {
-                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                return client.UploadString(url, "POST", data ?? "");
+                using (WebClient client = new WebClient())
+                {
+                    client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                    return client.UploadString(url, "POST", data ?? "");
+                }
+            }
+            finally
+            {
+                HttpContext.Current = request;
             }
         }
     }

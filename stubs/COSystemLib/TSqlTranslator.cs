@@ -20,10 +20,12 @@ namespace COSystemLib
         readonly Func<string, Variable> vars;
         readonly Dictionary<int, Ty> plusType = new Dictionary<int, Ty>();
         readonly HashSet<int> concat = new HashSet<int>();
+        readonly HashSet<int> castOpen = new HashSet<int>(), castClose = new HashSet<int>();
         public readonly Dictionary<string, object> Bindings = new Dictionary<string, object>();
 
         static readonly HashSet<string> StrFuncs = new HashSet<string> { "SUBSTRING", "TSQL_SUBSTRING", "RIGHT", "LEFT", "TSQL_RIGHT", "TSQL_LEFT", "LTRIM", "RTRIM", "UPPER", "LOWER", "REPLACE", "STUFF", "CHAR", "NCHAR" };
         static readonly HashSet<string> NumFuncs = new HashSet<string> { "COUNT", "SUM", "AVG", "LEN", "LENGTH", "CHARINDEX", "DATEDIFF", "ISNUMERIC", "ABS", "ROUND", "FLOOR", "CEILING" };
+        static readonly HashSet<string> Comparisons = new HashSet<string> { "=", "<>", "!=", "<", ">", "<=", ">=" };
         static readonly HashSet<string> NotFuncs = new HashSet<string> { "IN", "EXISTS", "AND", "OR", "NOT", "ON", "WHERE", "VALUES", "AS", "FROM", "JOIN", "SELECT", "THEN", "ELSE", "WHEN", "INTO", "BY", "IS" };
 
         public TSqlTranslator(Func<string, Variable> lookup) { vars = lookup; }
@@ -50,7 +52,10 @@ namespace COSystemLib
             if (t.Count > 1 && t[0].Is("DELETE") && !t[1].Is("FROM")) t.Insert(1, new Token(TokKind.Word, "FROM"));
             Functions();
             for (int i = 0; i < t.Count; i++)
+            {
                 if (t[i].Is("+") && IsBinary(i)) PlusResult(i, 0);
+                if (t[i].Kind == TokKind.Op && Comparisons.Contains(t[i].Text) && i > 0) Compare(i);
+            }
             return Emit();
         }
 
@@ -226,6 +231,22 @@ namespace COSystemLib
             return plusType[i] = c ? Ty.Str : (l == Ty.Num || r == Ty.Num ? Ty.Num : Ty.Unk);
         }
 
+        // SQL Server's rule: a string compared with a number is compared as a number
+        void Compare(int i)
+        {
+            int start = OperandStart(i - 1, 0), end;
+            Ty l = start > 0 && IsArithmetic(start - 1) ? Ty.Unk : OperandRange(start, i - 1);
+            Ty r = OperandType(i + 1, out end);
+            if (end + 1 < t.Count && IsArithmetic(end + 1)) r = Ty.Unk;
+            if (l == Ty.Str && r == Ty.Num) { castOpen.Add(start); castClose.Add(i - 1); }
+            if (l == Ty.Num && r == Ty.Str) { castOpen.Add(i + 1); castClose.Add(end); }
+        }
+
+        bool IsArithmetic(int i)
+        {
+            return t[i].Is("+") || t[i].Is("-") || t[i].Is("*") || t[i].Is("/") || t[i].Is("%");
+        }
+
         Ty TypeEndingAt(int j, int lo)
         {
             if (j < lo) return Ty.Unk;
@@ -321,10 +342,12 @@ namespace COSystemLib
                 Token k = t[i];
                 bool tight = k.Is(".") || (i > 0 && t[i - 1].Is("."));
                 if (sb.Length > 0 && !tight) sb.Append(' ');
+                if (castOpen.Contains(i)) sb.Append("CAST(");
                 if (k.Kind == TokKind.Str) sb.Append('\'').Append(k.Text.Replace("'", "''")).Append('\'');
                 else if (k.Kind == TokKind.Var) sb.Append(Bind(k.Text));
                 else if (concat.Contains(i)) sb.Append("||");
                 else sb.Append(k.Text);
+                if (castClose.Contains(i)) sb.Append(" AS NUMERIC)");
             }
             return sb.ToString();
         }

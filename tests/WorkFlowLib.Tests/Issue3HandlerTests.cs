@@ -142,6 +142,8 @@ INSERT INTO WF_SubProgress (ProgressID, SubProgressID, FlowID, StepID, UserID, O
 
             Assert.Equal(100, docs.delete(id));
             Assert.Equal("1", Scalar("SELECT COUNT(*) FROM WF_Document"));
+            docs.add("FW", "2", "发文", "", null, null, null, "1", "10", null, null, null, null, null, out fileId);
+            Assert.Equal("HR[" + year + "]001", docs.getCode("1"));
         }
     }
 }

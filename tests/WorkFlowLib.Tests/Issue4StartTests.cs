@@ -174,14 +174,12 @@ namespace WorkFlowLib.Tests
             {
                 listener.Prefixes.Add("http://127.0.0.1:18731/");
                 listener.Start();
-                Task<HttpListenerContext> request = listener.GetContextAsync();
-                Task<int> start = Task.Run(() => new WorkFlow().quickStart("1", "50", "1", "漏水"));
-                Assert.Same(request, await Task.WhenAny(request, Task.Delay(10000)));
-                HttpListenerContext pushed = await request;
+                Task<HttpListenerContext> serve = listener.GetContextAsync().ContinueWith(t => { t.Result.Response.Close(); return t.Result; });
+                Assert.Equal(100, new WorkFlow().quickStart("1", "50", "1", "漏水"));
+                Assert.Same(serve, await Task.WhenAny(serve, Task.Delay(10000)));
+                HttpListenerContext pushed = await serve;
                 Assert.Equal("50", pushed.Request.QueryString["serviceId"]);
                 Assert.Equal("POST", pushed.Request.HttpMethod);
-                pushed.Response.Close();
-                Assert.Equal(100, await start);
             }
         }
     }
