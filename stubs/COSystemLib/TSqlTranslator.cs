@@ -55,6 +55,7 @@ namespace COSystemLib
             {
                 if (t[i].Is("+") && IsBinary(i)) PlusResult(i, 0);
                 if (t[i].Kind == TokKind.Op && Comparisons.Contains(t[i].Text) && i > 0) Compare(i);
+                if (t[i].Is("IN") && i + 2 < t.Count && t[i + 1].Is("(") && t[i + 2].Is(")")) throw new Exception("Incorrect syntax near ')'.");
             }
             return Emit();
         }

@@ -63,6 +63,8 @@ INSERT INTO WF_SubProgress (ProgressID, SubProgressID, FlowID, StepID, UserID, O
             Assert.Equal(4, users.findUser("1", "2").Rows.Count);
             Assert.Equal(100, users.DeleteUser(1, 2, 1).Code);
             Assert.Equal(100, users.DeleteUserByID(Scalar("SELECT ID FROM WF_StepUser WHERE UserID = 4")).Code);
+            var empty = users.DeleteUserByID("");
+            Assert.Equal("-1|删除失败,数据库异常", empty.Code + "|" + empty.Summary);
             Assert.Equal("2,3", Scalar("SELECT group_concat(UserID) FROM WF_StepUser WHERE StepID = 2"));
         }
 
