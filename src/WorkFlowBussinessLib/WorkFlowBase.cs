@@ -50,6 +50,9 @@ namespace WorkFlowLib
             }
         }
 
+        //复制与添加都取最大FlowID，逐个进行以免重号
+        private static readonly object flowIdLock = new object();
+
         /// <summary>
         /// 复制工作流
         /// </summary>
@@ -98,7 +101,7 @@ Where FlowID=@FID
  commit transaction 
 
 ";
-           return COSystemLib.DataSource.Execute(strSQL, null).Code;
+           lock (flowIdLock) return COSystemLib.DataSource.Execute(strSQL, null).Code;
         }
 
         /// <summary>
@@ -260,20 +263,23 @@ Where FlowID=@FID
         /// <returns></returns>
         public int add(string flowName, string flowType, string flowCatalog, string styleID, string summary, string codeRegular, string beginNum)
         {
-            //获取新ID
-            long id = this.getMaxBusinessId() + 1;
-            base.Parameters.addParameter("@FlowName", flowName);
-            base.Parameters.addParameter("@FlowType", flowType);
-            base.Parameters.addParameter("@FlowCatalog", flowCatalog);
-            base.Parameters.addParameter("@styleID", styleID);
-            if (summary != null)
-                base.Parameters.addParameter("@Summary", summary);
-            if (codeRegular != null)
-                base.Parameters.addParameter("@codeRegular", codeRegular);
-            base.Parameters.addParameter("@beginNum", beginNum);
-            base.Parameters.addParameter("@FlowId", Convert.ToString(id));
+            lock (flowIdLock)
+            {
+                //获取新ID
+                long id = this.getMaxBusinessId() + 1;
+                base.Parameters.addParameter("@FlowName", flowName);
+                base.Parameters.addParameter("@FlowType", flowType);
+                base.Parameters.addParameter("@FlowCatalog", flowCatalog);
+                base.Parameters.addParameter("@styleID", styleID);
+                if (summary != null)
+                    base.Parameters.addParameter("@Summary", summary);
+                if (codeRegular != null)
+                    base.Parameters.addParameter("@codeRegular", codeRegular);
+                base.Parameters.addParameter("@beginNum", beginNum);
+                base.Parameters.addParameter("@FlowId", Convert.ToString(id));
 
-            return base.submit(OperatorType.Add);
+                return base.submit(OperatorType.Add);
+            }
         }
 
         /// <summary>
@@ -459,31 +465,34 @@ And c.OperatorCode=" + COSystemLib.Ado.SystemUsers.UserID + @"
         /// <returns></returns>
         public int add(string flowName, string flowType, string flowCatalog, string styleID, string summary, string codeRegular, string IsCustomer, string DepartmentID, string RemindDays, string DealCorp, string beginNum,string RelateFlowID,Int64 precinctID,Int64 GroupHouseId)
         {
-            //获取新ID
-            long id = getMaxBusinessId() + 1;
-            base.Parameters.addParameter("@FlowName", flowName);
-            base.Parameters.addParameter("@FlowType", flowType);
-            base.Parameters.addParameter("@FlowCatalog", flowCatalog);
-            base.Parameters.addParameter("@styleID", styleID);
-            if (summary != null)
-                base.Parameters.addParameter("@Summary", summary);
-            if (codeRegular != null)
-                base.Parameters.addParameter("@codeRegular", codeRegular);
-            base.Parameters.addParameter("@IsCustomer", IsCustomer);
-            base.Parameters.addParameter("@DepartmentID",DepartmentID);
-            if (RemindDays != null)
+            lock (flowIdLock)
             {
-                base.Parameters.addParameter("@RemindDays", RemindDays);
+                //获取新ID
+                long id = getMaxBusinessId() + 1;
+                base.Parameters.addParameter("@FlowName", flowName);
+                base.Parameters.addParameter("@FlowType", flowType);
+                base.Parameters.addParameter("@FlowCatalog", flowCatalog);
+                base.Parameters.addParameter("@styleID", styleID);
+                if (summary != null)
+                    base.Parameters.addParameter("@Summary", summary);
+                if (codeRegular != null)
+                    base.Parameters.addParameter("@codeRegular", codeRegular);
+                base.Parameters.addParameter("@IsCustomer", IsCustomer);
+                base.Parameters.addParameter("@DepartmentID",DepartmentID);
+                if (RemindDays != null)
+                {
+                    base.Parameters.addParameter("@RemindDays", RemindDays);
+                }
+                base.Parameters.addParameter("@beginNum", beginNum);
+                base.Parameters.addParameter("@DealCorp", DealCorp);
+                base.Parameters.addParameter("@RelateFlowID", RelateFlowID);
+                base.Parameters.addParameter("@FlowId", Convert.ToString(id));
+                base.Parameters.addParameter("@PrecinctID", precinctID.ToString());
+                base.Parameters.addParameter("@GroupHouseId", GroupHouseId.ToString());
+
+
+                return base.submit(OperatorType.Add);
             }
-            base.Parameters.addParameter("@beginNum", beginNum);
-            base.Parameters.addParameter("@DealCorp", DealCorp);
-            base.Parameters.addParameter("@RelateFlowID", RelateFlowID);
-            base.Parameters.addParameter("@FlowId", Convert.ToString(id));
-            base.Parameters.addParameter("@PrecinctID", precinctID.ToString());
-            base.Parameters.addParameter("@GroupHouseId", GroupHouseId.ToString());
-
-
-            return base.submit(OperatorType.Add);
         }
 
         /// <summary>

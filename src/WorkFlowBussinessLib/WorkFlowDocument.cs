@@ -149,7 +149,9 @@ from WF_Flow   WITH(NOLOCK) where flowid= '" + flowId + @"'
             }
         }
 
-        
+        //取最大号到插入之间不让另一个添加插进来
+        private static readonly object addLock = new object();
+
         /// <summary>
         /// 添加新文件资料实体
         /// </summary>
@@ -162,70 +164,73 @@ from WF_Flow   WITH(NOLOCK) where flowid= '" + flowId + @"'
         public Int64 add(string documentCode, string flowID, string title,string contentId, string secret, string secretTerm, string urgency, string writer, string departmentID, string keyWord, 
             string documentTo, string documentToName, string documentForward, string documentForwardName, out Int64 outFileId)
         {
-            //获取新ID
-            Int64 id = this.getMaxBusinessId() + 1;
+            lock (addLock)
+            {
+                //获取新ID
+                Int64 id = this.getMaxBusinessId() + 1;
 
-            //获取附件ID
-            Int64 fileId = new COSystemLib.Ado.SystemFile().getFileId();
-            outFileId = -1;
+                //获取附件ID
+                Int64 fileId = new COSystemLib.Ado.SystemFile().getFileId();
+                outFileId = -1;
 
-            base.Parameters.addParameter("@documentId", COSystemLib.Base.PublicFuction.CNullToStr(id));
-            base.Parameters.addParameter("@documentCode", documentCode);
-            base.Parameters.addParameter("@flowID", flowID);
-            base.Parameters.addParameter("@title", title);
-            if (contentId != "")
-            {
-                base.Parameters.addParameter("@contentId", contentId);
-            }
-            if (secret != null)
-            {
-                base.Parameters.addParameter("@secret", secret);
-            }
-            if (secretTerm != null)
-            {
-                secretTerm = secretTerm.Equals("") ? "0" : secretTerm;
-                base.Parameters.addParameter("@secretTerm", secretTerm);
-            }
-            if (urgency != null)
-            {
-                base.Parameters.addParameter("@urgency", urgency);
-            }
-            base.Parameters.addParameter("@writer", writer);
-            base.Parameters.addParameter("@departmentID", departmentID);
-            base.Parameters.addParameter("@writeDate", COSystemLib.Base.PublicFuction.CDateToStr(DateTime.Now));
-            if (keyWord != null)
-            {
-                base.Parameters.addParameter("@keyWord", keyWord);
-            }
-            if (documentTo != null)
-            {
-                base.Parameters.addParameter("@documentTo", documentTo);
-            }
-            if (documentToName != null)
-            {
-                base.Parameters.addParameter("@documentToName", documentToName);
-            }
-            if (documentForward != null)
-            {
-                base.Parameters.addParameter("@documentForward", documentForward);
-            }
-            if (documentForwardName != null)
-            {
-                base.Parameters.addParameter("@documentForwardName", documentForwardName);
-            }
+                base.Parameters.addParameter("@documentId", COSystemLib.Base.PublicFuction.CNullToStr(id));
+                base.Parameters.addParameter("@documentCode", documentCode);
+                base.Parameters.addParameter("@flowID", flowID);
+                base.Parameters.addParameter("@title", title);
+                if (contentId != "")
+                {
+                    base.Parameters.addParameter("@contentId", contentId);
+                }
+                if (secret != null)
+                {
+                    base.Parameters.addParameter("@secret", secret);
+                }
+                if (secretTerm != null)
+                {
+                    secretTerm = secretTerm.Equals("") ? "0" : secretTerm;
+                    base.Parameters.addParameter("@secretTerm", secretTerm);
+                }
+                if (urgency != null)
+                {
+                    base.Parameters.addParameter("@urgency", urgency);
+                }
+                base.Parameters.addParameter("@writer", writer);
+                base.Parameters.addParameter("@departmentID", departmentID);
+                base.Parameters.addParameter("@writeDate", COSystemLib.Base.PublicFuction.CDateToStr(DateTime.Now));
+                if (keyWord != null)
+                {
+                    base.Parameters.addParameter("@keyWord", keyWord);
+                }
+                if (documentTo != null)
+                {
+                    base.Parameters.addParameter("@documentTo", documentTo);
+                }
+                if (documentToName != null)
+                {
+                    base.Parameters.addParameter("@documentToName", documentToName);
+                }
+                if (documentForward != null)
+                {
+                    base.Parameters.addParameter("@documentForward", documentForward);
+                }
+                if (documentForwardName != null)
+                {
+                    base.Parameters.addParameter("@documentForwardName", documentForwardName);
+                }
 
-            base.Parameters.addParameter("@fileID", COSystemLib.Base.PublicFuction.CNullToStr(fileId));
+                base.Parameters.addParameter("@fileID", COSystemLib.Base.PublicFuction.CNullToStr(fileId));
 
-            Int64 result = 0;
-            result = base.submit(OperatorType.Add, LoggerType.Operate);
+                Int64 result = 0;
+                result = base.submit(OperatorType.Add, LoggerType.Operate);
 
-            if (result >= 0)
-            {
-                outFileId = fileId;
-                result = id;
+                if (result >= 0)
+                {
+                    outFileId = fileId;
+                    result = id;
+                }
+
+                return result;
             }
-
-            return result;
         }
 
         /// <summary>

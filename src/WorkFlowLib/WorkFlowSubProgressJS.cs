@@ -81,6 +81,9 @@ namespace WorkFlowLib
             else
                 return Convert.ToInt64(dt.Rows[0].ItemArray[0]);
         }
+        //取最大号到插入之间不让另一个增加插进来
+        private static readonly object addLock = new object();
+
         /// <summary>
         /// 增加
         /// </summary>
@@ -95,18 +98,21 @@ namespace WorkFlowLib
                             string messageId)
         {
             //ID是标识字段,为了显示相当于Progress_DetailID
-            long Id = getMaxBusinessId(progressId) + 1;
-            this.Parameters.addParameter("@subProgressId", PublicFuction.CNullToStr(Id));
-            this.Parameters.addParameter("@progressID", progressId);
-            this.Parameters.addParameter("@flowId", flowId);
-            this.Parameters.addParameter("@stepId", stepId);
-            this.Parameters.addParameter("@userId", userId);
-            this.Parameters.addParameter("@operatorStatus", operatorStatus);
-            this.Parameters.addParameter("@startDate", startDate);
-            if (dealDate != null) this.Parameters.addParameter("@dealDate", dealDate);
-            if (advice != null) this.Parameters.addParameter("@advice", advice);
-            if (messageId != null) this.Parameters.addParameter("@messageId", messageId);
-            return this.submit(OperatorType.Insert, LoggerType.Log);
+            lock (addLock)
+            {
+                long Id = getMaxBusinessId(progressId) + 1;
+                this.Parameters.addParameter("@subProgressId", PublicFuction.CNullToStr(Id));
+                this.Parameters.addParameter("@progressID", progressId);
+                this.Parameters.addParameter("@flowId", flowId);
+                this.Parameters.addParameter("@stepId", stepId);
+                this.Parameters.addParameter("@userId", userId);
+                this.Parameters.addParameter("@operatorStatus", operatorStatus);
+                this.Parameters.addParameter("@startDate", startDate);
+                if (dealDate != null) this.Parameters.addParameter("@dealDate", dealDate);
+                if (advice != null) this.Parameters.addParameter("@advice", advice);
+                if (messageId != null) this.Parameters.addParameter("@messageId", messageId);
+                return this.submit(OperatorType.Insert, LoggerType.Log);
+            }
 
         }
         /// <summary>

@@ -146,6 +146,8 @@ INSERT INTO WF_SubProgress (ProgressID, SubProgressID, FlowID, StepID, UserID, O
             Assert.Equal("1", Scalar("SELECT COUNT(*) FROM WF_Document"));
             docs.add("FW", "2", "发文", "", null, null, null, "1", "10", null, null, null, null, null, out fileId);
             Assert.Equal("HR[" + year + "]001", docs.getCode("1"));
+            AtOnce(8, i => new WorkFlowDocument().add("HR", "1", "请假单", "", null, null, null, "1", "10", null, null, null, null, null, out fileId));
+            Assert.Equal("10", Scalar("SELECT COUNT(DISTINCT DocumentID) FROM WF_Document"));
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Web;
 using System.Web.SessionState;
 using COSystemLib;
@@ -49,6 +51,15 @@ INSERT INTO WF_StepAction (FlowID, StepID, ActionID, ActionName, ActionFlag, Jum
 INSERT INTO WF_StepUser (FlowID, StepID, UserID, UserType) VALUES (1, 1, 1, 0)
 INSERT INTO WF_StepUser (FlowID, StepID, UserID, UserType) VALUES (1, 2, 2, 0)
 INSERT INTO WF_StepUser (FlowID, StepID, UserID, UserType) VALUES (1, 3, 3, 0)");
+        }
+
+        // runs work(0..n-1) on n threads that start together, as n users at the same moment
+        protected static void AtOnce(int n, Action<int> work)
+        {
+            var start = new Barrier(n);
+            var threads = Enumerable.Range(0, n).Select(i => new Thread(() => { start.SignalAndWait(); work(i); })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
         }
 
         protected static void SignIn(long userId)

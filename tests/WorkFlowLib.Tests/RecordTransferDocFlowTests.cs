@@ -49,6 +49,8 @@ namespace WorkFlowLib.Tests
             Assert.Single(subs.getInfo("1", "2", "2").Rows);
             Assert.Equal(100, subs.delete(id));
             Assert.Single(subs.queryHistory(1).Rows);
+            AtOnce(8, i => new WorkFlowSubProgress().add("1", "1", "2", "3", "1", "2026-12-01", null, null, null));
+            Assert.Equal("9", Scalar("SELECT COUNT(DISTINCT SubProgressID) FROM WF_SubProgress"));
         }
 
         [Fact]

@@ -41,6 +41,8 @@ namespace WorkFlowLib.Tests
             Assert.Equal(100, main.add("2", "60", "报修", "1"));
             Assert.Equal(100, main.add("2", "61", "投诉", "2"));
             Assert.Equal("1,2|2|1,2|2", Scalar("SELECT group_concat(ProgressID) || '|' || max(CurrentStep) || '|' || group_concat(Writer) || '|' || count(*) FROM WF_MainProgress"));
+            AtOnce(8, i => new WorkFlowMainProgress().add("2", (70 + i).ToString(), "报修", "1"));
+            Assert.Equal("10", Scalar("SELECT COUNT(DISTINCT ProgressID) FROM WF_MainProgress"));
         }
     }
 

@@ -27,6 +27,9 @@ namespace WorkFlowLib
             return base.getMaxBusinessId();
         }
 
+        //取最大号到插入之间不让另一个创建插进来
+        private static readonly object addLock = new object();
+
         /// <summary>
         /// 创建新的流程信息，其中明细表的maxid自动加参
         /// </summary>
@@ -38,17 +41,20 @@ namespace WorkFlowLib
         public int add(string flowId, string businessID, string title, string writer)
         {
             string stepId = getStartStep(flowId);
-            Int64 progressId = getMaxBusinessId() + 1;
-            this.Parameters.addParameter("@progressId", COSystemLib.Base.PublicFuction.CNullToStr(progressId));
-            this.Parameters.addParameter("@flowId", flowId);
-            this.Parameters.addParameter("@businessID", businessID);
-            this.Parameters.addParameter("@title", title);
-            this.Parameters.addParameter("@writer", writer);
-            this.Parameters.addParameter("@passDays", "0");
-            this.Parameters.addParameter("@progressStatus", "1");
-            this.Parameters.addParameter("@currentStep", stepId);
-            this.Parameters.addParameter("@beginDate", COSystemLib.Base.PublicFuction.CDateToStr(DateTime.Now));
-            return this.submit(OperatorType.Add, LoggerType.AddLogger);
+            lock (addLock)
+            {
+                Int64 progressId = getMaxBusinessId() + 1;
+                this.Parameters.addParameter("@progressId", COSystemLib.Base.PublicFuction.CNullToStr(progressId));
+                this.Parameters.addParameter("@flowId", flowId);
+                this.Parameters.addParameter("@businessID", businessID);
+                this.Parameters.addParameter("@title", title);
+                this.Parameters.addParameter("@writer", writer);
+                this.Parameters.addParameter("@passDays", "0");
+                this.Parameters.addParameter("@progressStatus", "1");
+                this.Parameters.addParameter("@currentStep", stepId);
+                this.Parameters.addParameter("@beginDate", COSystemLib.Base.PublicFuction.CDateToStr(DateTime.Now));
+                return this.submit(OperatorType.Add, LoggerType.AddLogger);
+            }
         }
 
         //删除

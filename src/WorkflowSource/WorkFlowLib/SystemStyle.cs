@@ -63,16 +63,22 @@ namespace WorkFlowLib
                 return base.getMaxBusinessId();
         }
 
+        //取最大号到插入之间不让另一个增加插进来
+        private static readonly object addLock = new object();
+
         public int add(string styleName, String styleRemark, String contentId, string styleCatalog)
         {
-            long styleId = getMaxBusinessId() + 1;
-            Parameters.addParameter("@styleId", Convert.ToString(styleId));
-            Parameters.addParameter("@styleName", styleName);
-            Parameters.addParameter("@styleRemark", styleRemark);
-            if (contentId!="") Parameters.addParameter("@contentId", contentId);
-            Parameters.addParameter("@styleCatalog", styleCatalog);
+            lock (addLock)
+            {
+                long styleId = getMaxBusinessId() + 1;
+                Parameters.addParameter("@styleId", Convert.ToString(styleId));
+                Parameters.addParameter("@styleName", styleName);
+                Parameters.addParameter("@styleRemark", styleRemark);
+                if (contentId!="") Parameters.addParameter("@contentId", contentId);
+                Parameters.addParameter("@styleCatalog", styleCatalog);
 
-            return this.submit(OperatorType.New);
+                return this.submit(OperatorType.New);
+            }
         }
 
         public int delete(long Id)
