@@ -570,7 +570,7 @@ And c.OperatorCode=" + COSystemLib.Ado.SystemUsers.UserID + @"
             if (currentStatus == 1)
                 strSql = @"update WF_Flow set IsUsing=0 where ID=" + id;
 
-            COSystemLib.DataSource.Execute(strSql, null);
+            rc = COSystemLib.DataSource.Execute(strSql, null);
 
             return rc;
 

@@ -24,7 +24,8 @@ namespace WorkFlowLib
             string sql = "SELECT A.*,B.UserName FROM " + TableName + " A   WITH(NOLOCK) \n";
             sql += " Left Join System_users B   WITH(NOLOCK) on A.writer = B.UserID \n";
             //在草稿箱中增加UserName
-            sql += " WHERE 1=1 and A.Flowid= " + flowId + "\n";
+            sql += " WHERE 1=1 and A.Flowid= @flowId\n";
+            base.Parameters.addParameter("@flowId", SqlDbType.VarChar, 20, flowId);
             if (documentCode != null)
             {
                 sql += " AND A.documentCode LIKE '%" + documentCode.Replace("'", "''") + "%' ";
@@ -39,11 +40,12 @@ namespace WorkFlowLib
             }
             if (userId != null)
             {
-                sql += " AND A.writer = " + userId;
+                sql += " AND A.writer = @userId";
+                base.Parameters.addParameter("@userId", SqlDbType.VarChar, 20, userId);
             }
 
             //不是在待办的文章
-            sql += " AND NOT (A.documentId IN (SELECT businessId AS documentId FROM WF_MainProgress   WITH(NOLOCK) WHERE flowId = " + flowId + " AND ProgressStatus>1))";
+            sql += " AND NOT (A.documentId IN (SELECT businessId AS documentId FROM WF_MainProgress   WITH(NOLOCK) WHERE flowId = @flowId AND ProgressStatus>1))";
             return base.submit(sql, OperatorType.Query);
         }
         //查询最大的年份
@@ -68,7 +70,8 @@ namespace WorkFlowLib
             string sql = " Select * From " + TableName + " Where 1=1 \n";
             if(documentId!=null)
             {
-                sql=sql+" AND documentId = "+documentId;    
+                sql=sql+" AND documentId = @documentId";
+                base.Parameters.addParameter("@documentId", SqlDbType.VarChar, 20, documentId);
             }
 
             return base.submit(sql, OperatorType.Query);
@@ -100,7 +103,7 @@ from WF_Flow   WITH(NOLOCK) where flowid= '" + flowId + @"'
  select @progressid =  @progressid 
  end 
  if ( charindex('C',@format)> 0) begin 
- select @id = ISNUMERIC(right(DocumentCode,3)) from WF_Document 
+ select @id = ISNUMERIC(right(DocumentCode,3)) from WF_Document where flowid= '" + flowId + @"' 
  if @id =0 begin 
  select @id=@id+1 
  select @progressid = @progressid+substring(convert(varchar(5),10000+@id),3,4)

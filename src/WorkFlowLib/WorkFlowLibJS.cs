@@ -27,7 +27,9 @@ namespace WorkFlowLib
                          " FROM " + this.TableName + " A  WITH(NOLOCK)   LEFT JOIN System_Users B   WITH(NOLOCK) ON A.UserId = B.UserId and A.UserType=0 " +
                          " LEFT JOIN System_Users B2   WITH(NOLOCK) ON A.CreateUserID = B2.UserId  " +
                          " LEFT JOIN System_ParamValue p   WITH(NOLOCK) ON P.ParamValue = A.UserId and P.ParamTypeID='10400501' and A.UserType=1" +
-                         " WHERE A.FlowId = " + flowID + " AND A.StepId = " + stepID;
+                         " WHERE A.FlowId = @FlowId AND A.StepId = @StepId";
+            this.Parameters.addParameter("@FlowId", SqlDbType.VarChar, 20, flowID);
+            this.Parameters.addParameter("@StepId", SqlDbType.VarChar, 20, stepID);
 
             this.Parameters.addConditions("AND", "flowID=" + flowID);
             this.Parameters.addConditions("AND", "stepID=" + stepID);
@@ -61,7 +63,7 @@ namespace WorkFlowLib
 
             if (!string.IsNullOrEmpty(userId))
             {
-                sql += " AND A.UserId in(" + userId + ")";
+                sql += " AND A.UserId in(" + SqlText.InList(pars, "@UserId", userId) + ")";
             }
 
             if (!string.IsNullOrEmpty(userRange))
@@ -241,7 +243,7 @@ namespace WorkFlowLib
 
             ReturnCode rn = new ReturnCode();
             rn.Code = 100;
-            this.Parameters.addConditions("AND", "ID  in  (" + ID + ") ");
+            this.Parameters.addConditions("AND", "ID  in  (" + SqlText.InList(this.Parameters, "@ID", ID) + ") ");
 
             if (this.submit(OperatorType.Delete, LoggerType.Log) < 0)
             {

@@ -149,7 +149,8 @@ namespace WorkFlowLib
             string condStr = "";
             if (progressID != null)
             {
-                condStr += "  AND progressID = " + progressID + "\n";
+                condStr += "  AND progressID = @progressID\n";
+                this.Parameters.addParameter("@progressID", SqlDbType.VarChar, 20, progressID);
             }
 
             string sql = "SELECT * FROM " + this.TableName + "\n  WHERE " +

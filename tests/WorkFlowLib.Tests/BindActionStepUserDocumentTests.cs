@@ -56,13 +56,15 @@ INSERT INTO WF_SubProgress (ProgressID, SubProgressID, FlowID, StepID, UserID, O
             Assert.Contains("成功设置2个人员!", Response.ToString());
             Assert.Equal(100, users.find("1", "2"));
             var row = users.Datatable.Rows[1];
+            Assert.Equal(100, users.find("1", ""));
+            Assert.Empty(users.Datatable.Rows);
             Assert.Equal("王五|特定处理人|张三", row["UserName"] + "|" + row["UserTypeName"] + "|" + row["CreateUserName"]);
 
             Assert.Equal(100, users.AddUser(1, 2, 1).Code);
             Assert.Equal(1, users.AddUserNew("1", "2", "1", new ArrayList { "1", "4" }, new ArrayList { "0", "0" }, new ArrayList { "0", "1" }));
             Assert.Equal(4, users.findUser("1", "2").Rows.Count);
             Assert.Equal(100, users.DeleteUser(1, 2, 1).Code);
-            Assert.Equal(100, users.DeleteUserByID(Scalar("SELECT ID FROM WF_StepUser WHERE UserID = 4")).Code);
+            Assert.Equal(100, users.DeleteUserByID(Scalar("SELECT ID FROM WF_StepUser WHERE UserID = 4") + ",").Code);
             var empty = users.DeleteUserByID("");
             Assert.Equal("-1|删除失败,数据库异常", empty.Code + "|" + empty.Summary);
             Assert.Equal("2,3", Scalar("SELECT group_concat(UserID) FROM WF_StepUser WHERE StepID = 2"));
@@ -76,7 +78,7 @@ INSERT INTO WF_SubProgress (ProgressID, SubProgressID, FlowID, StepID, UserID, O
             var users = new WorkFlowStepUser();
             Assert.Equal(2, users.BindUserfind("1", "2", "-1", null, null).Rows.Count);
             Assert.Equal("李四", users.BindUserfind("1", "2", "0", null, null).Rows[0]["UserName"]);
-            Assert.Single(users.BindUserfind("1", "2", null, "7,8", null).Rows);
+            Assert.Single(users.BindUserfind("1", "2", null, "7,8,", null).Rows);
             Assert.Equal("全部", users.BindUserfind("1", "2", null, null, "1").Rows[0]["UserRangeName"]);
             Assert.Equal("0,1", users.GetUserType("张三,保洁主管"));
         }
@@ -130,12 +132,16 @@ INSERT INTO WF_SubProgress (ProgressID, SubProgressID, FlowID, StepID, UserID, O
             Assert.Equal(100, docs.update(0, "差旅报销", "", null, null, null, "2", "10", "差旅", null, null, null, null, id));
             Assert.Equal(100, docs.findByDocId("2"));
             Assert.Equal("差旅报销", docs.Datatable.Rows[0]["Title"]);
+            Assert.Equal(100, docs.findByDocId(""));
+            Assert.Empty(docs.Datatable.Rows);
 
             Assert.Equal(100, docs.findbyConditon(null, null, null, "1", null));
             Assert.Equal(2, docs.Datatable.Rows.Count);
             docs.findbyConditon("002", "报销", "差旅", "1", "2");
             Assert.Equal("李四", docs.Datatable.Rows[0]["UserName"]);
             docs.findbyConditon(null, "请假", null, "1", "2");
+            Assert.Empty(docs.Datatable.Rows);
+            Assert.Equal(100, docs.findbyConditon(null, null, null, "1", ""));
             Assert.Empty(docs.Datatable.Rows);
             Exec("INSERT INTO WF_MainProgress (ProgressID, FlowID, BusinessID, ProgressStatus) VALUES (1, 1, 1, '2')");
             docs.findbyConditon(null, null, null, "1", null);
@@ -145,9 +151,11 @@ INSERT INTO WF_SubProgress (ProgressID, SubProgressID, FlowID, StepID, UserID, O
             Assert.Equal(100, docs.delete(id));
             Assert.Equal("1", Scalar("SELECT COUNT(*) FROM WF_Document"));
             docs.add("FW", "2", "发文", "", null, null, null, "1", "10", null, null, null, null, null, out fileId);
+            Assert.Equal("HR[" + year + "]002", docs.getCode("1"));
+            docs.add("HR", "1", "请假单", "", null, null, null, "1", "10", null, null, null, null, null, out fileId);
             Assert.Equal("HR[" + year + "]001", docs.getCode("1"));
             AtOnce(8, i => new WorkFlowDocument().add("HR", "1", "请假单", "", null, null, null, "1", "10", null, null, null, null, null, out fileId));
-            Assert.Equal("10", Scalar("SELECT COUNT(DISTINCT DocumentID) FROM WF_Document"));
+            Assert.Equal("11", Scalar("SELECT COUNT(DISTINCT DocumentID) FROM WF_Document"));
         }
     }
 }

@@ -108,6 +108,8 @@ INSERT INTO SR_ServiceLevel (StyleID) VALUES ('W') INSERT INTO SR_ServiceLevel (
             Assert.Equal(2, styles.Datatable.Rows.Count);
             Assert.Equal(100, styles.findByContentId("12"));
             Assert.Equal("维修单", styles.Datatable.Rows[0]["StyleName"]);
+            Assert.Equal(100, styles.findByContentId(""));
+            Assert.Empty(styles.Datatable.Rows);
 
             long id = long.Parse(Scalar("SELECT ID FROM System_Style WHERE StyleID = 2"));
             Assert.Equal(100, styles.update("咨询", "r", "13", "K", id));

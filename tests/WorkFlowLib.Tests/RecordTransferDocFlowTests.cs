@@ -43,6 +43,8 @@ namespace WorkFlowLib.Tests
             Assert.False(subs.IsAttend(1, 1));
             Assert.Equal(100, subs.find("1"));
             Assert.Equal(2, subs.Datatable.Rows.Count);
+            Assert.Equal(100, subs.find(""));
+            Assert.Empty(subs.Datatable.Rows);
             Assert.Equal("派工|李四", subs.Query(" AND A.UserID = 2 ").Rows[0]["StepName"] + "|" + subs.Query(" AND A.UserID = 2 ").Rows[0]["UserName"]);
             Assert.Equal("受理", subs.queryHistory(1).Rows[0]["StepName"]);
             Assert.Equal("派工", subs.queryHistory(1, 2).Rows[1]["StepName"]);

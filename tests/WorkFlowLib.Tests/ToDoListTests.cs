@@ -57,7 +57,11 @@ INSERT INTO WF_StepUser (FlowID, StepID, UserID, UserType) VALUES (2, 1, 1, 0)")
             Exec("INSERT INTO WF_SubTransfer (ProgressID, SubProgressID, FlowID, UserID) VALUES (2, 1, 1, 3)");
             Assert.Equal("停电", flow.FindProgressDetail(null, "3", "400000", "").Rows[0]["Title"]);
             Exec("UPDATE WF_SubProgress SET AgentID = 3 WHERE ProgressID = 3 INSERT INTO System_Agent (AgentID, UserID) VALUES (3, 1)");
-            Assert.Contains("咨询", flow.FindProgressDetail(null, "3", "500000", "").Rows.Cast<System.Data.DataRow>().Select(r => r["Title"]));
+            var agentOf1 = flow.FindProgressDetail(null, "3", "500000", "").Rows.Cast<System.Data.DataRow>().Select(r => r["Title"]).ToList();
+            Assert.Contains("咨询", agentOf1);
+            Assert.DoesNotContain("漏水", agentOf1);
+            Exec("INSERT INTO System_Agent (AgentID, UserID) VALUES (3, 2)");
+            Assert.Contains("漏水", flow.FindProgressDetail(null, "3", "500000", "").Rows.Cast<System.Data.DataRow>().Select(r => r["Title"]));
             SignIn(2);
             flow.forward("1", "2", "派工");
             Assert.Equal("漏水", flow.FindProgressDetail(null, "2", "301001", "").Rows.Cast<System.Data.DataRow>().Single()["Title"]);

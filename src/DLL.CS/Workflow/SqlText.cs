@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using COSystemLib.Base;
 
 namespace WorkFlowLib
 {
@@ -19,6 +21,19 @@ namespace WorkFlowLib
             if (value == null)
                 return null;
             return value.Replace("'", "''");
+        }
+
+        //逗号分隔的各值逐个作为参数加入，返回参数名列表
+        public static string InList(ParameterList pars, string name, string values)
+        {
+            string[] items = values.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] names = new string[items.Length];
+            for (int i = 0; i < items.Length; i++)
+            {
+                names[i] = name + i;
+                pars.addParameter(names[i], SqlDbType.VarChar, 50, items[i]);
+            }
+            return string.Join(",", names);
         }
     }
 }

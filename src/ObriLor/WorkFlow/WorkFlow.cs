@@ -876,7 +876,7 @@ sb.ToString() + " \n " +
 							" ) \n or a.progressid in (\n" +
 							"select distinct wsp.progressid  from wf_subprogress wsp   WITH(NOLOCK) , WF_ProgressUser wsu  WITH(NOLOCK) ,System_Agent b   WITH(NOLOCK) \n" +
 							"where  wsp.operatorstatus not in ('" +  ((short)OperatorStatus.Save).ToString() + "','" + ((short)OperatorStatus.Forward).ToString() + "','" + ((short)OperatorStatus.Send).ToString() + "')  \n" +
-							"and ( wsp.userid=0 and wsp.progressid = wsu.progressid and wsu.stepid=wsp.stepid and wsu.flowid=wsp.flowid and  b.agentid =" + userId.ToString() + " ) \n" +
+							"and ( wsp.userid=0 and wsp.progressid = wsu.progressid and wsu.stepid=wsp.stepid and wsu.flowid=wsp.flowid and b.userid=wsu.userid and  b.agentid =" + userId.ToString() + " ) \n" +
 							") " + 
 							") \n";
 						break;
@@ -967,9 +967,9 @@ sb.ToString() + " \n " +
 								"left join wf_stepuser wsu   WITH(NOLOCK) on wsu.flowid=wsp.flowid and wsu.stepid=wsp.stepid \n" +
 								"where not wsp.operatorstatus in ('" + ((short)OperatorStatus.Save).ToString() + "','" +
 								((short)OperatorStatus.Forward).ToString() + "','" + ((short)OperatorStatus.Send).ToString() + "') \n" +
-								"and wsp.userid=" + userId +
+								"and (wsp.userid=" + userId +
 								" or (wsp.userid=0 and ((wsu.userid=" + userId + " and wf_mainprogress.Writer=wsu.userid)" +
-								"or(wsu.userid=" + userId + " and wf_mainprogress.Writer<>wsu.userid and not wf_mainprogress.Writer in (select userid from wf_stepuser where flowid=wsp.flowid and stepid=wsp.stepid)))) \n" +
+								"or(wsu.userid=" + userId + " and wf_mainprogress.Writer<>wsu.userid and not wf_mainprogress.Writer in (select userid from wf_stepuser where flowid=wsp.flowid and stepid=wsp.stepid))))) \n" +
 								")\n";
 							break;
 
@@ -1298,7 +1298,7 @@ sb.ToString() + " \n " +
 						}
 					}
 					//设定下一步操作员
-					if(progressId > 0)
+					if(progressId > 0 && acts != null && acts.Length > 0)
 					{
 						SetNextProgressUser(atProgress.Info.ProgressID, Int64.Parse(flowId), 1, acts[0].Info.ActionID, userId, 1);
 					}

@@ -19,7 +19,8 @@ namespace WorkFlowLib
         }
 
         public int findByContentId(String contentId) {
-            string sql = " SELECT * From System_Style A   WITH(NOLOCK) Where contentID = " + contentId;
+            string sql = " SELECT * From System_Style A   WITH(NOLOCK) Where contentID = @contentId";
+            Parameters.addParameter("@contentId", SqlDbType.VarChar, 20, contentId);
             return this.submit(sql, OperatorType.Query);
         }
 
