@@ -141,7 +141,7 @@ INSERT INTO WF_SubProgress (ProgressID, SubProgressID, FlowID, StepID, UserID, O
             Assert.Equal("李四", docs.Datatable.Rows[0]["UserName"]);
             docs.findbyConditon(null, "请假", null, "1", "2");
             Assert.Empty(docs.Datatable.Rows);
-            Assert.Equal(100, docs.findbyConditon(null, null, null, "1", ""));
+            Assert.Equal(100, docs.findbyConditon(null, null, null, "", ""));
             Assert.Empty(docs.Datatable.Rows);
             Exec("INSERT INTO WF_MainProgress (ProgressID, FlowID, BusinessID, ProgressStatus) VALUES (1, 1, 1, '2')");
             docs.findbyConditon(null, null, null, "1", null);
