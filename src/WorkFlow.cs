@@ -94,7 +94,7 @@ namespace WorkFlowLib
 
 				for (int i=0;progresses!=null&&i<progresses.Length;i++)
 				{
-					Flow temp=(Flow)progresses[i].CurrFlow;
+					Flow temp=progresses[i].CurrFlow;
 					if (!flowAL.Contains(temp))//去除重复项
 						flowAL.Add(temp);
 				}
@@ -717,8 +717,7 @@ sb.ToString() + " \n " +
 
 			string result = (iFlowID>0)?"  and a.flowID="+iFlowID+"\n":"\n";
             
-            decimal tmpCatalog = catalog / 100000;
-            switch ((int)tmpCatalog)
+            switch (catalog / 100000)
 			{
 					//待办工单 创建
 					case 1:
@@ -912,8 +911,7 @@ sb.ToString() + " \n " +
 		{
 			string sql = ((flowId>0)?"flowId=" + flowId + "\n":"1=1\n");
 
-            decimal tmpCatalog = catalog/100000;
-            switch ((int)tmpCatalog)
+            switch (catalog / 100000)
 			{
 				//待处理
 				case 0:

@@ -14,7 +14,7 @@ namespace WorkFlowLib
         public SystemCondition getConditions(string conditionCode)
         {
             SystemCondition Condition = new SystemCondition();
-            ((BusinessBase)Condition).find("ConditionCode='" + SqlText.Escape(conditionCode) + "'");
+            Condition.find("ConditionCode='" + SqlText.Escape(conditionCode) + "'");
             return Condition;
         }
 
@@ -27,7 +27,7 @@ namespace WorkFlowLib
         {
             string conditionCode = getConditionCode(flowId, stepId, toStepId);
             this.Parameters.addParameter("@flowId", flowId);
-            this.Parameters.addParameter("@stepId", Convert.ToString(stepId));
+            this.Parameters.addParameter("@stepId", stepId);
             this.Parameters.addParameter("@toStepId", toStepId);
             this.Parameters.addParameter("@conditionCode", conditionCode);
             return this.submit(OperatorType.Add);
