@@ -42,18 +42,16 @@ namespace WorkFlowLib
 
             }
 
-            DataTable dt = new DataTable();
             WorkFlowStepUser userstep = new WorkFlowStepUser();
             WorkFlowBase wfb = new WorkFlowBase();
             wfb.find("FlowID=" + flowid);
-            dt = wfb.getSteps(flowid.ToString()).Datatable;
+            DataTable dt = wfb.getSteps(flowid.ToString()).Datatable;
             int count = 0;
             if (dt != null)
             {
                 for (count = 0; count < dt.Rows.Count; count++)
                 {
-                    DataTable dtUser = new DataTable();
-                    dtUser = userstep.findUser(flowid.ToString(), dt.Rows[count]["StepID"].ToString());
+                    DataTable dtUser = userstep.findUser(flowid.ToString(), dt.Rows[count]["StepID"].ToString());
                     sbdraw.Append("<td width=123px>");
                     sbdraw.Append("<table style='WIDTH: 123px; HEIGHT: 79px'cellSpacing=1 cellPadding=1>");
 

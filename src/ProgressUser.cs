@@ -52,10 +52,7 @@ Where 1=1
             Parameters.addParameter("@DateTime", System.DateTime.Now.ToString());
             Parameters.addParameter("@UserID", HttpContext.Current.Session["UserID"].ToString());
 
-            long returnValue = 0;
-            returnValue = submit(OperatorType.New, LoggerType.LogAll);         
-            
-            return returnValue;
+            return submit(OperatorType.New, LoggerType.LogAll);
         }
 
     }

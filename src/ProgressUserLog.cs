@@ -27,9 +27,7 @@ namespace WorkFlowLib
             Parameters.addParameter("@DateTime", System.DateTime.Now.ToString());
             Parameters.addParameter("@UserID", HttpContext.Current.Session["UserID"].ToString());
 
-            long returnValue = 0;
-            returnValue = submit(OperatorType.New, LoggerType.LogAll);
-            return returnValue;
+            return submit(OperatorType.New, LoggerType.LogAll);
         }
 
     }

@@ -27,9 +27,8 @@ namespace WorkFlowLib
             para.addParameter("@OverTimeDay", SqlDbType.Int, 4, OverTimeDay);
             para.addParameter("@UserIds", SqlDbType.VarChar, 2000, UserIds);
             para.addParameter("@CreateUserID", SqlDbType.BigInt, 8, SystemUsers.UserID);
-            ReturnCode rc = new ReturnCode();
             DataTable dt = new DataTable();
-            rc = DataSource.RunProc("ServiceTimeSetAdd", para, dt);
+            ReturnCode rc = DataSource.RunProc("ServiceTimeSetAdd", para, dt);
 
             return rc;
         }
@@ -74,9 +73,8 @@ namespace WorkFlowLib
         /// </summary>
         public ReturnCode SetUserDel(long Id)
         {
-            ReturnCode rc = new ReturnCode();
             string strSQL = string.Format("delete from  SR_ServiceTimeSetUser where id={0}", Id);
-            rc = DataSource.Execute(strSQL, null);
+            ReturnCode rc = DataSource.Execute(strSQL, null);
             return rc;
         }
 
@@ -90,8 +88,7 @@ namespace WorkFlowLib
             ParameterList para = new ParameterList();
             para.addParameter("@Id", SqlDbType.BigInt, 8, Id);
             DataTable dt = new DataTable();
-            ReturnCode rc = new ReturnCode();
-            rc = DataSource.RunProc("ServiceTimeSetDel", para, dt);
+            ReturnCode rc = DataSource.RunProc("ServiceTimeSetDel", para, dt);
             return rc;
         }
 
@@ -120,9 +117,8 @@ namespace WorkFlowLib
             para.addParameter("@OverTimeDay", SqlDbType.Int, 4, OverTimeDay);
             para.addParameter("@UserIds", SqlDbType.VarChar, 2000, UserIds);
             para.addParameter("@UpdateUserID", SqlDbType.BigInt, 8, SystemUsers.UserID);
-            ReturnCode rc = new ReturnCode();
             DataTable dt = new DataTable();
-            rc = DataSource.RunProc("ServiceTimeSetEditByid", para, dt);
+            ReturnCode rc = DataSource.RunProc("ServiceTimeSetEditByid", para, dt);
             return rc;
 
         }
@@ -155,8 +151,7 @@ namespace WorkFlowLib
 
 
             DataSet ds = new DataSet();
-            ReturnCode rc = new ReturnCode();
-            rc = DataSource.RunProc("SR_serviceTimeSetList", para, ds);
+            DataSource.RunProc("SR_serviceTimeSetList", para, ds);
             return ds;
         }
     }

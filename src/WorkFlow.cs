@@ -234,9 +234,7 @@ Case When A.StepId='99' Then '作废' Else B.StepName End As StepName,
             pl.addParameter("@ProgressID", SqlDbType.Int, 8, ProgressID);
             pl.addParameter("@UserID", SqlDbType.VarChar, 200, SystemUsers.UserID);
 
-            ReturnCode rc = new ReturnCode();
-            DataTable dt = new DataTable();
-            rc = DataSource.RunProc("Services_BackFlowProgress", pl);
+            ReturnCode rc = DataSource.RunProc("Services_BackFlowProgress", pl);
             if (rc.Code > 0)
             {
                 SystemOperationLog SysOpLog = new SystemOperationLog();
@@ -453,7 +451,7 @@ sb.ToString() + " \n " +
                     pl.addParameter("@MinProgressId", SqlDbType.BigInt, 0, progressid);
                     pl.addParameter("@UserID", SqlDbType.BigInt, 0, usersid);
                     DataTable companyTable = new System.Data.DataTable();
-                    ReturnCode rcompany = DataSource.RunProc("PROC_SR_OperatorLog_Accept", pl, companyTable);
+                    DataSource.RunProc("PROC_SR_OperatorLog_Accept", pl, companyTable);
                 }
                 SystemParamValue sysParamValue = new SystemParamValue();
                 //是否开启程序派工
@@ -574,7 +572,6 @@ sb.ToString() + " \n " +
         public DataTable FindProgressDetailByStyleCatalog(string StyleCatalog, string userId,string catalog,string condition, int TopNum)
         {
             int iCatalog=((catalog!=null)&&(catalog!=""))?PublicFuction.CNullToInt(catalog):0;
-            long iUserID=((userId!=null)&&(userId!=""))?PublicFuction.CNullToInt(userId):0;
 
             //默认查询选项
             string sql = string.Empty;
@@ -616,7 +613,7 @@ sb.ToString() + " \n " +
             //思路：按组织使用功能权控制
             string condition2 = GetProgressFilter("0", userId, iCatalog);
             DataTable rsProgress = new DataTable();
-            ReturnCode rc = DataSource.Query(sql + condition2 + condition1, null, rsProgress);
+            DataSource.Query(sql + condition2 + condition1, null, rsProgress);
             return rsProgress;
         }
 
@@ -655,8 +652,6 @@ sb.ToString() + " \n " +
 		public DataTable FindProgressDetail(string flowId,string userId,string catalog,string condition)
 		{
 			int iCatalog=((catalog!=null)&&(catalog!=""))?PublicFuction.CNullToInt(catalog):0;
-			long iFlowID=((flowId!=null)&&(flowId!=""))?PublicFuction.CNullToInt(flowId):0;
-			long iUserID=((userId!=null)&&(userId!=""))?PublicFuction.CNullToInt(userId):0;
 
             //默认查询选项
             string sql = "SELECT A.*,C.FlowName,D.UserName,CASE " + 
@@ -678,7 +673,7 @@ sb.ToString() + " \n " +
 			string condition2 = GetProgressFilter(flowId,userId,iCatalog);
 														
 			DataTable rsProgress = new DataTable();
-			ReturnCode rc = DataSource.Query(sql + condition2 + condition1,null,rsProgress);
+			DataSource.Query(sql + condition2 + condition1,null,rsProgress);
 
 			return rsProgress;
 			
@@ -686,8 +681,6 @@ sb.ToString() + " \n " +
 		public DataTable SumProgress(string flowId,string userId,string catalog)
 		{
 			int iCatalog=((catalog!=null)&&(catalog!=""))?PublicFuction.CNullToInt(catalog):0;
-			long iFlowID=((flowId!=null)&&(flowId!=""))?PublicFuction.CNullToInt(flowId):0;
-			long iUserID=((userId!=null)&&(userId!=""))?PublicFuction.CNullToInt(userId):0;
 
             //默认查询选项
             string sql = " select e.ParamValueName flowcatalog ,b.count,b.flowid,a.flowname,c.StyleCatalog,c.url,c.url2  \n " + 	
@@ -705,7 +698,7 @@ sb.ToString() + " \n " +
 			string condition2 = GetProgressFilter(flowId,userId,iCatalog);
 
 			DataTable rsProgress = new DataTable();
-			ReturnCode rc = DataSource.Query(sql + condition2 + condition1,null,rsProgress);
+			DataSource.Query(sql + condition2 + condition1,null,rsProgress);
 
 			return rsProgress;		
 		}
@@ -1903,7 +1896,7 @@ sb.ToString() + " \n " +
                 pl.addParameter("@ProgressId", SqlDbType.BigInt, 8, ProgressId);
                 pl.addParameter("@UserId", SqlDbType.BigInt, 8, SystemUsers.UserID);
 
-                ReturnCode rc = DataSource.RunProc("Sr_ServicesTimeMessageAdd", pl);
+                DataSource.RunProc("Sr_ServicesTimeMessageAdd", pl);
             }
         }
         #endregion

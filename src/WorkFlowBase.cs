@@ -366,7 +366,6 @@ SELECT ID FROM WF_MainProgress with (nolock) WHERE FlowID=@flowid";
 
         public int update(string flowName, string flowType, string flowCatalog, string styleID, string summary, string codeRegular, string condition)
         {
-            COSystemLib.Base.ReturnCode rc = new COSystemLib.Base.ReturnCode();
             if (flowName != null)
                 base.Parameters.addParameter("@FlowName", flowName);
             if (flowType != null)

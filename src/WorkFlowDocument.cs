@@ -223,8 +223,7 @@ from WF_Flow   WITH(NOLOCK) where flowid= '" + flowId + @"'
 
                 base.Parameters.addParameter("@fileID", COSystemLib.Base.PublicFuction.CNullToStr(fileId));
 
-                Int64 result = 0;
-                result = base.submit(OperatorType.Add, LoggerType.Operate);
+                Int64 result = base.submit(OperatorType.Add, LoggerType.Operate);
 
                 if (result >= 0)
                 {
