@@ -120,12 +120,12 @@ namespace WorkFlowLib
                 }
 
             }
-            string sABC = "";
+            string styleCatalogs = "";
             for (int i = 0; i < dtServiceLevels.Rows.Count; i++)
             {
-                sABC = sABC + dtServiceLevels.Rows[i]["StyleCataLog"].ToString() + ",";
+                styleCatalogs = styleCatalogs + dtServiceLevels.Rows[i]["StyleCataLog"].ToString() + ",";
             }
-            ddlTmp.Attributes["value"] = sABC.Length > 0 ? sABC.Substring(0, sABC.Length - 1) : sABC;
+            ddlTmp.Attributes["value"] = styleCatalogs.Length > 0 ? styleCatalogs.Substring(0, styleCatalogs.Length - 1) : styleCatalogs;
         }
     }
 }

@@ -15,9 +15,9 @@ namespace WorkFlowLib
 
         public void BindWorkFlow(ListControl ddlTmp, string FlowType, string General)
         {
-            WorkFlow objFlowID = new WorkFlow();
+            WorkFlow workFlow = new WorkFlow();
             long AskUserid = System.Web.HttpContext.Current.Session["UserID"] != null ? COSystemLib.Base.PublicFuction.CNullToInt64(System.Web.HttpContext.Current.Session["UserID"]) : 0;
-            DataTable dtTmp = objFlowID.GetCanCreateFlow(AskUserid, "'" + FlowType + "'");
+            DataTable dtTmp = workFlow.GetCanCreateFlow(AskUserid, "'" + FlowType + "'");
 
             ddlTmp.Items.Clear();
             foreach (DataRow row in dtTmp.Rows)

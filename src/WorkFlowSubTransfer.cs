@@ -25,9 +25,9 @@ namespace WorkFlowLib
 		{
 			DataTable dt=new DataTable();
 			string sql="SELECT A.* ,B.UserName FROM "+TableName+" A   WITH(NOLOCK)  LEFT JOIN System_Users B   WITH(NOLOCK) ON A.UserId = B.UserId " 
-						+" where A.progressId = " + SqlText(progressId) + " and A.subProgressId = " + SqlText(subProgressId);
+						+" where A.progressId = " + Quote(progressId) + " and A.subProgressId = " + Quote(subProgressId);
 			if(userId!=null)
-				sql+=" and A.userId = " + SqlText(userId);
+				sql+=" and A.userId = " + Quote(userId);
 			DataSource.Query(sql,null,dt);
 			return dt;
 		}
@@ -41,7 +41,7 @@ namespace WorkFlowLib
 		{
 			DataTable dt=new DataTable();
 			string sql="SELECT Count(A.ID) " 
-						+" FROM "+TableName+" A  WITH(NOLOCK)   where A.progressId = " + SqlText(progressId) + " and A.subProgressId = " + SqlText(subProgressId);
+						+" FROM "+TableName+" A  WITH(NOLOCK)   where A.progressId = " + Quote(progressId) + " and A.subProgressId = " + Quote(subProgressId);
 			DataSource.Query(sql,null,dt);
 			if(PublicFuction.CNullToInt64(dt.Rows[0][0])>0)
 			{
@@ -64,7 +64,7 @@ namespace WorkFlowLib
 		public int add(string progressId,string subId,string flowId,string userId,string advice)
 		{
 			DataTable dt=new DataTable();
-			string strSql=" select * from "+TableName+"  WITH(NOLOCK)  Where progressId="+SqlText(progressId)+" and subProgressId="+SqlText(subId)+" and userId="+SqlText(userId)+" \n";
+			string strSql=" select * from "+TableName+"  WITH(NOLOCK)  Where progressId="+Quote(progressId)+" and subProgressId="+Quote(subId)+" and userId="+Quote(userId)+" \n";
 			DataSource.Query(strSql,null,dt);	//查询是否有相同记录
 			if(dt.Rows.Count<=0)		//此次转办记录尚未存在
 			{			
@@ -88,9 +88,9 @@ namespace WorkFlowLib
 		/// <returns></returns>
 		public int delete(string progressId,string subId,string userId)
 		{
-			Parameters.addConditions("AND","progressId="+SqlText(progressId));
-			Parameters.addConditions("AND","subProgressId="+SqlText(subId));
-			Parameters.addConditions("AND","userId="+SqlText(userId));
+			Parameters.addConditions("AND","progressId="+Quote(progressId));
+			Parameters.addConditions("AND","subProgressId="+Quote(subId));
+			Parameters.addConditions("AND","userId="+Quote(userId));
 			return submit(OperatorType.Delete,LoggerType.Own);
 		}
 		/// <summary>
@@ -115,9 +115,9 @@ namespace WorkFlowLib
 		{
 			Parameters.addParameter("@dealDate", PublicFuction.CNullToStr(DateTime.Now.ToShortDateString()+" "+DateTime.Now.ToLongTimeString()));
 			if(advice!=null) Parameters.addParameter("@advice", advice);
-			Parameters.addConditions("AND","progressId="+SqlText(progressId));
-			Parameters.addConditions("AND","subProgressId="+SqlText(subId));
-			Parameters.addConditions("AND","userId="+SqlText(userId));
+			Parameters.addConditions("AND","progressId="+Quote(progressId));
+			Parameters.addConditions("AND","subProgressId="+Quote(subId));
+			Parameters.addConditions("AND","userId="+Quote(userId));
 			return submit(OperatorType.Update);
 		}
 		/// <summary>
@@ -130,8 +130,8 @@ namespace WorkFlowLib
 		{
 			Parameters.addParameter("@dealDate", PublicFuction.CNullToStr(DateTime.Now.ToShortDateString()+" "+DateTime.Now.ToLongTimeString()));
 			Parameters.addParameter("@isRead", "1");
-			Parameters.addConditions("AND","progressId="+SqlText(progressId));
-			Parameters.addConditions("AND","userId="+SqlText(userId));
+			Parameters.addConditions("AND","progressId="+Quote(progressId));
+			Parameters.addConditions("AND","userId="+Quote(userId));
 			return submit(OperatorType.Update,LoggerType.Own);
 		}
 
@@ -155,7 +155,7 @@ namespace WorkFlowLib
 			{
 				if(arrUserID[i]!=null && !arrUserID[i].Equals(""))
 				{
-					RC=DataSource.Execute(strSql+SqlText(arrUserID[i])+ " ,'0','1900-01-01') ",null);	//转办
+					RC=DataSource.Execute(strSql+Quote(arrUserID[i])+ " ,'0','1900-01-01') ",null);	//转办
 					if(RC.Code<0)
 					{
 						return RC.Code;
@@ -165,7 +165,7 @@ namespace WorkFlowLib
 			return(RC.Code);
 		}
 
-		private static string SqlText(string value)
+		private static string Quote(string value)
 		{
 			return "'" + (value ?? "").Replace("'", "''") + "'";
 		}

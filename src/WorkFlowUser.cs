@@ -22,7 +22,7 @@ namespace WorkFlowLib
 		{
 			//查找流程下有哪些人员。
 			string strSql = "SELECT A.* ,B.UserName FROM "+TableName+" A   WITH(NOLOCK)  LEFT JOIN System_Users B   WITH(NOLOCK) ON A.UserId = B.UserId " 
-							+" WHERE A.FlowId = " +SqlText(flowID);
+							+" WHERE A.FlowId = " +Quote(flowID);
 			return submit(strSql,OperatorType.Retrieve);
 		}
 		#endregion
@@ -37,7 +37,7 @@ namespace WorkFlowLib
 		public int batchSet(string flowID,System.Collections.ArrayList userList)
 		{
 			int addnum = 0;	  //成功备添加用户的个数
-			Parameters.addConditions("AND","flowID="+SqlText(flowID));			
+			Parameters.addConditions("AND","flowID="+Quote(flowID));			
 			submit(OperatorType.Delete,LoggerType.Own);
 
 			for (int i=0;i<userList.Count;i++)
@@ -78,7 +78,7 @@ namespace WorkFlowLib
 		}
 		#endregion
 
-		private static string SqlText(string value)
+		private static string Quote(string value)
 		{
 			return "'" + (value ?? "").Replace("'", "''") + "'";
 		}
