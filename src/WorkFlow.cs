@@ -530,7 +530,7 @@ sb.ToString() + " \n " +
                 subProgress.FlowID = FlowID;
                 subProgress.StepID = StepID;
                 subProgress.StartDate = DateTime.Now;
-                subProgress.OperatorStatus = 1;
+                subProgress.OperatorStatus = (short)OperatorStatus.Creat;
                 subProgress.UserID = PublicFuction.CNullToInt64(SystemUsers.UserID);
             }
             Activity atvt = new Activity(subProgress);
@@ -1360,7 +1360,7 @@ sb.ToString() + " \n " +
 					" SELECT @subProgressId = MAX(SubProgressID) FROM WF_SubProgress WHERE progressId = @progressId \n" +
 					" SELECT @count = COUNT(*) FROM WF_SubProgress WHERE progressId = @progressId \n" +
 					" UPDATE WF_MainProgress SET progressStatus = @progressStatus\n" +
-					" WHERE progressId = @progressId AND progressStatus<>'9'\n" +
+					" WHERE progressId = @progressId AND progressStatus<>'" + ((short)ProgressStatus.Finished).ToString() + "'\n" +
 					" SELECT @tempStatus=operatorStatus FROM WF_SubProgress   WITH(NOLOCK) WHERE progressId = @progressId AND subProgressId = @subProgressId\n" +
 					" IF (CONVERT(int,@tempStatus)<=1) BEGIN \n" +
 					" UPDATE WF_SubProgress SET operatorStatus = @operatorStatus ,StartDate = getdate()\n" +
